@@ -1,0 +1,16 @@
+using System;
+
+namespace LorsaRix.Update
+{
+    public class UpdateSetting
+    {
+        public string AppName { get; set; }
+        public string ProductID { get; set; }
+        public string updateZipFileName { get; set; }
+        public string megaFolderLink { get; set; }
+        public Version AppVersion { get; set; }
+        public bool CheckServer { get; set; }
+
+    }
+
+}
