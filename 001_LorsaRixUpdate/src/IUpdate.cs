@@ -917,7 +917,7 @@ namespace LorsaRix.Update
                 {
                     lstFiles.Add(new UpdateFile
                     {
-                        FileNamePath = file.Replace(parentDir + "\\", ""),
+                        FileNamePath = file.Replace(parentDir + Path.DirectorySeparatorChar, ""),
                         ModificationDate = new FileInfo(file).LastWriteTime,
                         Size = new FileInfo(file).Length
                     });
@@ -952,7 +952,7 @@ namespace LorsaRix.Update
                     lstFiles.Add(new zFile
                     {
                         Size = new FileInfo(file).Length,
-                        FileName = file.Replace(AppDirectory + "\\", ""),
+                        FileName = file.Replace(AppDirectory + Path.DirectorySeparatorChar, ""),
                         ModifiedDate = File.GetLastWriteTime(file)
                     });
                 }
@@ -2254,6 +2254,7 @@ namespace LorsaRix.Update
                             {
                                 Directory.CreateDirectory(foldertoCreate);
                             }
+                            Directory.CreateDirectory(Path.Combine(updateBackupFolder, string.Join(Path.DirectorySeparatorChar.ToString(), strFoldersAdded.ToArray())));
                         }
                     }
                 }

@@ -24,5 +24,9 @@ namespace LorsaRix.Update
         {
             get;set;
         }
+        public bool CheckServer
+        {
+            get; set;
+        }
     }
 }

@@ -55,7 +55,7 @@ namespace LorsaRix.Licensing
             BrandLogofile = lic.BrandLogoFilePath;
             if (LicenseType == LC.LicensingType.OneTimePurchase)
             {
-                OneTimeLicensePath = KeyPath;
+                OneTimeLicensePath = Path.Combine(lic.OneTimeDirectoryPath, Path.GetFileName(KeyPath));
             }
 
             loadStart();
