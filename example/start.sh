@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts the update site's stand-in (stubs/UpdateServer) and the example host, as README.md says.
-# Where there is no display: xvfb-run -a example/start.sh
+# Where there is no display, start it as README.md says, with a window manager.
 set -e
 cd "$(dirname "$0")/.."
 dotnet build example/Example.csproj -v q -nologo
@@ -11,4 +11,6 @@ mkdir -p "$LocalAppData/Microsoft" "$LocalAppData/UpdateServer"
 port="${UPDATE_SERVER_PORT:-18080}"
 mono stubs/UpdateServer/bin/Debug/net48/UpdateServer.exe "$port" "$LocalAppData/UpdateServer" &
 trap "kill $!" EXIT
-http_proxy="http://127.0.0.1:$port" mono example/bin/Debug/net48/Example.exe
+# After installing updates the example starts itself again; that process is no child of this script but
+# keeps its standard output, so cat ends, and the stand-in stops, only when the last example has ended.
+http_proxy="http://127.0.0.1:$port" mono example/bin/Debug/net48/Example.exe | cat

@@ -93,6 +93,40 @@ namespace LorsaRix.Tests
             Assert.Empty(IUpdate.UpdateFiles());
         }
 
+        [Fact]
+        public void LiveUpdate_StoppedWhileItsCheckRuns_StaysOffUntilTheCheckReturns()
+        {
+            IUpdate.InitializeUpdate(new UpdateSetting { AppName = "U4", ProductID = "P4", AppVersion = new Version(1, 0) });
+            var reached = new ManualResetEventSlim();
+            var release = new ManualResetEventSlim();
+            IUpdate.getLicStatEventHandler hold = (sender, args) => { reached.Set(); release.Wait(); return new UpdateCounter(); };
+            IUpdate.getLicenseStatus += hold;
+            try
+            {
+                zProgress held;
+                using (var ui = new UpdateUI())
+                {
+                    ui.Show();
+                    ui.LifeUpdatebtn.PerformClick();
+                    Assert.True(Helpers.PumpUntil(() => reached.IsSet));
+                    held = IUpdate.myProgress;
+
+                    ui.StopBtn.PerformClick();
+
+                    Assert.False(ui.LifeUpdatebtn.Enabled);
+                    ui.LifeUpdatebtn.PerformClick();
+                    Assert.False(ui.StopBtn.Visible);
+                }
+                release.Set();
+                Assert.True(Helpers.PumpUntil(() => IUpdate.myProgress != held));
+            }
+            finally
+            {
+                release.Set();
+                IUpdate.getLicenseStatus -= hold;
+            }
+        }
+
         static bool Download(List<UpdateFile> files)
         {
             return (bool)typeof(IUpdate).GetMethod("downloadUPDFilesFB", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { files });

@@ -36,6 +36,8 @@ namespace LorsaRix.Update
             IUpdate.myProgress.initialized = false;
             label1.Text = "";
             RestoreScreen();
+            // A check that Live Update started runs on until its next test; the worker restores the screen when it ends.
+            LifeUpdatebtn.Enabled = !updateWorker.IsBusy;
         }
 
         private void updateWorker_DoWork(object sender, DoWorkEventArgs e)
