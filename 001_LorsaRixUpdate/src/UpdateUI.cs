@@ -36,8 +36,6 @@ namespace LorsaRix.Update
             IUpdate.myProgress.initialized = false;
             label1.Text = "";
             RestoreScreen();
-            // A check that Live Update started runs on until its next test; the worker restores the screen when it ends.
-            LifeUpdatebtn.Enabled = !updateWorker.IsBusy;
         }
 
         private void updateWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -52,7 +50,8 @@ namespace LorsaRix.Update
 
         private void RestoreScreen()
         {
-            LifeUpdatebtn.Enabled = true;
+            // A check that Live Update started runs on after Stop until its next test; its worker restores the screen when it ends.
+            LifeUpdatebtn.Enabled = !updateWorker.IsBusy;
             StopBtn.Visible = false;
             loading1.TickStart = false;
             loading1.Visible = false;
