@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using LorsaRix.Update;
 using Xunit;
 
@@ -76,7 +77,7 @@ namespace LorsaRix.Tests
         }
 
         [Fact]
-        public void Check_RefusesUnknownProduct_EscapingNames_AndAnUnreachableServer()
+        public void Check_RefusesUnknownProduct_EscapingNames_RemovedFiles_AndAnUnreachableServer()
         {
             Write(Path.Combine(data, "P3"), "a.txt", "a", DateTime.Now);
             IUpdate.InitializeUpdate(new UpdateSetting { AppName = "U3", ProductID = "Unknown", AppVersion = new Version(1, 0) });
@@ -87,6 +88,13 @@ namespace LorsaRix.Tests
             file.FileNamePath = ".." + Path.DirectorySeparatorChar + "a.txt";
             Assert.False(Download(new List<UpdateFile> { file }));
             Assert.False(File.Exists(Path.Combine(localAppData, "LorsaRix", "U3", "a.txt")));
+
+            // A file removed from the server after the list was fetched: the download fails and ends.
+            file.FileNamePath = "a.txt";
+            File.Delete(Path.Combine(data, "P3", "a.txt"));
+            Task<bool> download = Task.Run(() => Download(new List<UpdateFile> { file }));
+            Assert.True(download.Wait(30000));
+            Assert.False(download.Result);
 
             UseProxy("http://127.0.0.1:" + FreePort());
             Assert.True(IUpdate.IsNotUpdatable());

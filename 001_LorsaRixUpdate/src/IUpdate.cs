@@ -311,7 +311,7 @@ namespace LorsaRix.Update
             try
             {
                 ServicePointManager.Expect100Continue = true;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 ServicePointManager.DefaultConnectionLimit = 9999;
                 var client = new MegaApiClient();
                 client.LoginAnonymous();
@@ -367,6 +367,11 @@ namespace LorsaRix.Update
                                 if (httpDownload.State == Status.Completed)
                                 {
                                     completed = true;
+                                }
+
+                                if (httpDownload.State == Status.ErrorOccured || httpDownload.State == Status.Cancelled)
+                                {
+                                    throw new Exception();
                                 }
 
                                 if (httpDownload.State == default(Status))
@@ -440,10 +445,10 @@ namespace LorsaRix.Update
             try
             {
                 ServicePointManager.Expect100Continue = true;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 ServicePointManager.DefaultConnectionLimit = 9999;
                 var client = new MegaApiClient();
-                client.Login("emai", "pass");
+                client.Login(AppSet.megaEmail, AppSet.megaPassword);
                 foreach (zFile file in files)
                 {
                     var arrPath = file.FileName.Split(Path.DirectorySeparatorChar);
@@ -454,8 +459,8 @@ namespace LorsaRix.Update
                         if (i == arrPath.Length - 1)
                         {
                             // all folders added execpt for the target file alone
-                            var node = nodes.FirstOrDefault(x => x.ParentId == mmyProductNode.Id && x.Name == file.FileName);
-                            var targetPath = Path.Combine(updateFolder, string.Join(Path.DirectorySeparatorChar.ToString(), strFoldersAdded.ToArray()), file.FileName);
+                            var node = nodes.FirstOrDefault(x => x.ParentId == mmyProductNode.Id && x.Name == arrPath[i]);
+                            var targetPath = Path.Combine(updateFolder, string.Join(Path.DirectorySeparatorChar.ToString(), strFoldersAdded.ToArray()), arrPath[i]);
                             if (!IsInsideFolder(updateFolder, targetPath))
                             {
                                 throw new Exception();
@@ -465,6 +470,7 @@ namespace LorsaRix.Update
                         else
                         {
                             strFoldersAdded.Add(arrPath[i]);
+                            mmyProductNode = nodes.FirstOrDefault(x => x.ParentId == mmyProductNode.Id && x.Name == arrPath[i]);
                             var foldertoCreate = Path.Combine(updateFolder, string.Join(Path.DirectorySeparatorChar.ToString(), strFoldersAdded.ToArray()));
                             if (!IsInsideFolder(updateFolder, foldertoCreate))
                             {
@@ -491,7 +497,7 @@ namespace LorsaRix.Update
             try
             {
                 ServicePointManager.Expect100Continue = true;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 ServicePointManager.DefaultConnectionLimit = 9999;
                 var client = new MegaApiClient();
                 client.LoginAnonymous();
@@ -512,7 +518,7 @@ namespace LorsaRix.Update
             try
             {
                 ServicePointManager.Expect100Continue = true;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 ServicePointManager.DefaultConnectionLimit = 9999;
                 var client = new MegaApiClient();
                 client.LoginAnonymous();
@@ -1021,10 +1027,10 @@ namespace LorsaRix.Update
             try
             {
                 ServicePointManager.Expect100Continue = true;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 ServicePointManager.DefaultConnectionLimit = 9999;
                 var client = new MegaApiClient();
-                client.Login("emai", "pass");
+                client.Login(AppSet.megaEmail, AppSet.megaPassword);
                 var nodes = client.GetNodes();
                 var root = nodes.FirstOrDefault(x => x.Name == MEGA_UPDATEFOLDER);
                 productNode = nodes?.FirstOrDefault(n => n.Type == NodeType.Directory && n.Name == AppSet.ProductID);
@@ -1190,7 +1196,7 @@ namespace LorsaRix.Update
             var serverZfile = serverZfileTemp.Except(getFiles, new zFileComparer());
             var localUpdatedFiles = GetAllFiles(updateFolder);
 
-            serverZfile = serverZfileTemp.Except(localUpdatedFiles, new zFileComparer());
+            serverZfile = serverZfile.Except(localUpdatedFiles, new zFileComparer());
 
             try
             {
@@ -1298,7 +1304,8 @@ namespace LorsaRix.Update
                     logUpdate = getLicenseStatus(null, EventArgs.Empty);
                 }
                 logUpdate.PreviousVersion = myVer.ToString();
-                logUpdate.NewVersion = FileVersionInfo.GetVersionInfo(Path.Combine(updateFolder, Path.GetFileName(Assembly.GetEntryAssembly().Location))).FileVersion;
+                string newProgram = Path.Combine(updateFolder, Path.GetFileName(Assembly.GetEntryAssembly().Location));
+                logUpdate.NewVersion = File.Exists(newProgram) ? FileVersionInfo.GetVersionInfo(newProgram).FileVersion : myVer.ToString();
                 logUpdate.ProductName = AppSet.AppName;
                 logUpdate.LicenseID = getHardDDorMAC();
                 LogUpdate(logUpdate);
@@ -2270,12 +2277,12 @@ namespace LorsaRix.Update
                     {
                         File.Delete(Path.Combine(updateFolder, AppSet.updateZipFileName));
                     }
-                    if (File.Exists(Path.Combine(updateFolder, "complete")))
-                    {
-                        File.Delete(Path.Combine(updateFolder, "complete"));
-                    }
-                    MessageBox.Show(ex.Message, "Updates", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
+                if (File.Exists(Path.Combine(updateFolder, "complete")))
+                {
+                    File.Delete(Path.Combine(updateFolder, "complete"));
+                }
+                MessageBox.Show(ex.Message, "Updates", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
         }

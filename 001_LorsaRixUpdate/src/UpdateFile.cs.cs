@@ -45,7 +45,7 @@ namespace LorsaRix.Update
             DateTime dt2 = new DateTime(x2.ModificationDate.Year, x2.ModificationDate.Month, x2.ModificationDate.Day, x2.ModificationDate.Hour,
                x2.ModificationDate.Minute, x2.ModificationDate.Second);
 
-            return DateTime.Compare(dt1, dt2) == 0;
+            return x1.FileNamePath == x2.FileNamePath && DateTime.Compare(dt1, dt2) == 0;
         }
 
     }

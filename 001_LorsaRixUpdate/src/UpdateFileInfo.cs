@@ -38,7 +38,7 @@ namespace LorsaRix.Update
             DateTime dt2 = new DateTime(x2.ModifiedDate.Year, x2.ModifiedDate.Month, x2.ModifiedDate.Day, x2.ModifiedDate.Hour,
                x2.ModifiedDate.Minute, x2.ModifiedDate.Second);
 
-            return DateTime.Compare(dt1, dt2) == 0;
+            return x1.FileName == x2.FileName && DateTime.Compare(dt1, dt2) == 0;
         }
 
     }

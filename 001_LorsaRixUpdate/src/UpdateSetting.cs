@@ -24,6 +24,14 @@ namespace LorsaRix.Update
         {
             get;set;
         }
+        public string megaEmail
+        {
+            get; set;
+        }
+        public string megaPassword
+        {
+            get; set;
+        }
         public bool CheckServer
         {
             get; set;

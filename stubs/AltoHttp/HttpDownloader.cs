@@ -1,6 +1,7 @@
 // Replacement for the AltoHttp package, which no registry here serves: a small HTTP file
 // downloader with only the members that LorsaRix.Update calls. It downloads through the framework's
-// HttpWebRequest (and so through the default proxy) on a background thread.
+// HttpWebRequest (and so through the default proxy) on a background thread. A download that loses
+// its connection pauses and can be resumed; one that the server refuses ends in an error.
 using System;
 using System.IO;
 using System.Net;
@@ -12,7 +13,9 @@ namespace AltoHttp
     {
         Downloading,
         Paused,
-        Completed
+        Completed,
+        Cancelled,
+        ErrorOccured
     }
 
     public class HttpDownloader
@@ -66,6 +69,11 @@ namespace AltoHttp
                     }
                 }
                 State = Status.Completed;
+            }
+            catch (WebException ex) when (ex.Response != null)
+            {
+                // The server refused the file (an HTTP error status): resuming can't help.
+                State = Status.ErrorOccured;
             }
             catch (Exception)
             {
