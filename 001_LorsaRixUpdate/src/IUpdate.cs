@@ -32,10 +32,10 @@ namespace LorsaRix.Update
         private static string MEGA_UPDATEFOLDER = "ProductUpdates";
         private static string MEGA_PRODUCT_UPDATES_FOLDER = "https://mega.nz/folder/FOLDER_ID#FOLDER_KEY";
 
-        private static string ISUPDATINGapi = "api/update/UpdateLinks";
-        private static string UPDATELINKSapi = "api/update/IsUpdating";
+        private static string UPDATELINKSapi = "api/update/UpdateLinks";
+        private static string ISUPDATINGapi = "api/update/IsUpdating";
 
-        private static string webAddrress = "http://lorsarix.com/";
+        private static string webAddress = "http://lorsarix.com/";
         private static BackgroundWorker backgroundWorker1;
         private static System.Threading.CancellationTokenSource cancellation = new System.Threading.CancellationTokenSource();
         private static bool UpdateComplete = false;
@@ -108,7 +108,7 @@ namespace LorsaRix.Update
             }
             else
             {
-                Restat(false);
+                Restart(false);
             }
         }
 
@@ -154,7 +154,7 @@ namespace LorsaRix.Update
             }
         }
 
-        private static void Restat(bool elevatedMode = false)
+        private static void Restart(bool elevatedMode = false)
         {
             var startInfo = new ProcessStartInfo(Assembly.GetEntryAssembly().Location);
             startInfo.UseShellExecute = true;
@@ -176,7 +176,7 @@ namespace LorsaRix.Update
                     if (IsElevated || Environment.GetCommandLineArgs().Length > 1)
                     {
                         installUpdatesFB();
-                        Restat();
+                        Restart();
                         Environment.Exit(0);
                         return true;
                     }
@@ -192,7 +192,7 @@ namespace LorsaRix.Update
                         else
                         {
                             File.WriteAllText(Path.Combine(updateFolder, "complete"), (++count).ToString());
-                            Restat(true);
+                            Restart(true);
                             return true;
                         }
                     }
@@ -452,14 +452,14 @@ namespace LorsaRix.Update
                 foreach (zFile file in files)
                 {
                     var arrPath = file.FileName.Split(Path.DirectorySeparatorChar);
-                    var mmyProductNode = productNode;
+                    var folderNode = productNode;
                     var strFoldersAdded = new List<string>();
                     for (var i = 0; i < arrPath.Length; i++)
                     {
                         if (i == arrPath.Length - 1)
                         {
                             // all folders added execpt for the target file alone
-                            var node = nodes.FirstOrDefault(x => x.ParentId == mmyProductNode.Id && x.Name == arrPath[i]);
+                            var node = nodes.FirstOrDefault(x => x.ParentId == folderNode.Id && x.Name == arrPath[i]);
                             var targetPath = Path.Combine(updateFolder, string.Join(Path.DirectorySeparatorChar.ToString(), strFoldersAdded.ToArray()), arrPath[i]);
                             if (!IsInsideFolder(updateFolder, targetPath))
                             {
@@ -470,7 +470,7 @@ namespace LorsaRix.Update
                         else
                         {
                             strFoldersAdded.Add(arrPath[i]);
-                            mmyProductNode = nodes.FirstOrDefault(x => x.ParentId == mmyProductNode.Id && x.Name == arrPath[i]);
+                            folderNode = nodes.FirstOrDefault(x => x.ParentId == folderNode.Id && x.Name == arrPath[i]);
                             var foldertoCreate = Path.Combine(updateFolder, string.Join(Path.DirectorySeparatorChar.ToString(), strFoldersAdded.ToArray()));
                             if (!IsInsideFolder(updateFolder, foldertoCreate))
                             {
@@ -548,7 +548,7 @@ namespace LorsaRix.Update
                 }
                 else if (MessageBox.Show("Updates already downloaded. Restart the application to effect the updates. Restart Now?", "Updates", MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
                 {
-                    Restat(true);
+                    Restart(true);
                     return;
                 }
                 else if (((UpdateUI)form).label1.InvokeRequired)
@@ -911,14 +911,14 @@ namespace LorsaRix.Update
             myProgress = new zProgress();
         }
 
-        public static List<UpdateFile> GetAllFilez(string parentDir, string sDirt)
+        public static List<UpdateFile> GetAllFilez(string parentDir, string sDir)
         {
 
             var lstFiles = new List<UpdateFile>();
             try
             {
 
-                var files = Directory.GetFiles(sDirt);
+                var files = Directory.GetFiles(sDir);
                 foreach (var file in files)
                 {
                     lstFiles.Add(new UpdateFile
@@ -929,7 +929,7 @@ namespace LorsaRix.Update
                     });
                 }
 
-                string[] subDirs = Directory.GetDirectories(sDirt);
+                string[] subDirs = Directory.GetDirectories(sDir);
                 foreach (var subDir in subDirs)
                 {
                     lstFiles.AddRange(GetAllFilez(parentDir, subDir));
@@ -945,14 +945,14 @@ namespace LorsaRix.Update
 
         }
 
-        public static List<zFile> GetAllFiles(string sDirt)
+        public static List<zFile> GetAllFiles(string sDir)
         {
 
             var lstFiles = new List<zFile>();
             try
             {
 
-                var files = Directory.GetFiles(sDirt);
+                var files = Directory.GetFiles(sDir);
                 foreach (var file in files)
                 {
                     lstFiles.Add(new zFile
@@ -963,7 +963,7 @@ namespace LorsaRix.Update
                     });
                 }
 
-                string[] subDirs = Directory.GetDirectories(sDirt);
+                string[] subDirs = Directory.GetDirectories(sDir);
                 foreach (var subDir in subDirs)
                 {
                     lstFiles.AddRange(GetAllFiles(subDir));
@@ -1044,7 +1044,7 @@ namespace LorsaRix.Update
             }
         }
 
-        internal static void updateFromMegaNEW()
+        internal static void updateFromMegaNodes()
         {
             if (File.Exists(Path.Combine(updateFolder, "complete")))
             {
@@ -1052,7 +1052,7 @@ namespace LorsaRix.Update
                 {
                     if (MessageBox.Show("Updates already downloaded. Restart the application to effect the updates. Restart Now?", "Updates", MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
                     {
-                        Restat(true);
+                        Restart(true);
                         return;
                     }
                     else if (((UpdateUI)form).label1.InvokeRequired)
@@ -1382,7 +1382,7 @@ namespace LorsaRix.Update
                     if (form != null && MessageBox.Show("Updates already downloaded. Restart the application to effect the updates. Restart Now?",
                         "Updates", MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
                     {
-                        Restat(true);
+                        Restart(true);
                         return;
                     }
                     else
@@ -1843,7 +1843,7 @@ namespace LorsaRix.Update
             myProgress = new zProgress();
         }
 
-        private static void updateAvailable2()
+        private static void updateAvailableWeb()
         {
             Form form = Application.OpenForms["UpdateUI"];
             if (File.Exists(Path.Combine(updateFolder, "complete")))
@@ -2097,7 +2097,7 @@ namespace LorsaRix.Update
                     byte[] key = Encoding.ASCII.GetBytes(AppSet.ProductID);
                     byte[] enc = LKey.Encrypt(val, key);
                     var content = new StringContent("{" + "'Pr':" + "'" + Convert.ToBase64String(enc) + "'" + "}", Encoding.UTF8, "application/json");
-                    var request = client.PostAsync(webAddrress + UPDATELINKSapi, content);
+                    var request = client.PostAsync(webAddress + ISUPDATINGapi, content);
                     request.Wait();
                     var respond = request.Result.Content.ReadAsStringAsync();
                     respond.Wait();
@@ -2121,7 +2121,7 @@ namespace LorsaRix.Update
                     byte[] key = Encoding.ASCII.GetBytes(AppSet.ProductID);
                     byte[] enc = LKey.Encrypt(val, key);
                     var content = new StringContent("{" + "'Pr':" + "'" + Convert.ToBase64String(enc) + "'" + "}", Encoding.UTF8, "application/json");
-                    var request = client.PostAsync(webAddrress + ISUPDATINGapi, content);
+                    var request = client.PostAsync(webAddress + UPDATELINKSapi, content);
                     request.Wait();
                     var respond = request.Result.Content.ReadAsStringAsync();
                     respond.Wait();
@@ -2145,7 +2145,7 @@ namespace LorsaRix.Update
                     byte[] key = Encoding.ASCII.GetBytes(getHardDDorMAC());
                     byte[] enc = LKey.Encrypt(val, key);
                     var content = new StringContent("{" + "'Pr':" + "'" + Convert.ToBase64String(enc) + "'" + "}", Encoding.UTF8, "application/json");
-                    var request = client.PostAsync(webAddrress + "api/LicenseAuth/CheckValid", content);
+                    var request = client.PostAsync(webAddress + "api/LicenseAuth/CheckValid", content);
                     request.Wait();
                     var respond = request.Result.Content.ReadAsStringAsync();
                     respond.Wait();
@@ -2184,7 +2184,7 @@ namespace LorsaRix.Update
                     byte[] key = Encoding.ASCII.GetBytes(myvar);
                     byte[] enc = LKey.Encrypt(val, key);
                     var content = new StringContent("{" + "'Pr':" + "'" + Convert.ToBase64String(enc) + "'" + "}", Encoding.UTF8, "application/json");
-                    var request = client.PostAsync(webAddrress + "api/update/Log", content);
+                    var request = client.PostAsync(webAddress + "api/update/Log", content);
                     request.Wait();
                     HttpResponseMessage response = request.Result;
                     var respond = response.Content.ReadAsStringAsync();
@@ -2210,7 +2210,7 @@ namespace LorsaRix.Update
                     byte[] key = Encoding.ASCII.GetBytes(myvar);
                     byte[] enc = LKey.Encrypt(val, key);
                     var content = new StringContent("{" + "'Pr':" + "'" + Convert.ToBase64String(enc) + "'" + "}", Encoding.UTF8, "application/json");
-                    var request = client.PostAsync(webAddrress + "api/update/logupdate", content);
+                    var request = client.PostAsync(webAddress + "api/update/logupdate", content);
                     request.Wait();
                     HttpResponseMessage response = request.Result;
                     var respond = response.Content.ReadAsStringAsync();

@@ -1,4 +1,4 @@
-// Stand-in for LorsaRix.Update's update site (webAddrress) and for the page that its internet check
+// Stand-in for LorsaRix.Update's update site (webAddress) and for the page that its internet check
 // fetches, neither of which can be reached from here. Point the program at it with http_proxy.
 // Usage: UpdateServer.exe PORT DATAFOLDER
 // An update set for a product is the folder DATAFOLDER/<ProductID>; the log records go to
