@@ -244,10 +244,9 @@ namespace LorsaRix.Update
                         do
                         {
                             size = stream.Read(buf, 0, buf.Length);
-                            fileStream.Write(buf, 0, (int)(size));
+                            fileStream.Write(buf, 0, size);
                             download = download + size;
-                            double val = double.Parse((int)(download) + "");
-                            var progressValue = (double)(val / (totalSize) * 100);
+                            var progressValue = download / totalSize * 100;
                             progressValue = Math.Round(progressValue, 0);
                             if (progress == null)
                             {
@@ -557,13 +556,13 @@ namespace LorsaRix.Update
                     {
                         ((UpdateUI)form).label1.Text = "";
                     }));
-                    ((UpdateUI)form).Invoke(new Action(() =>
+                    form.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).Refresh();
+                        form.Refresh();
                     }));
-                    ((UpdateUI)form).Invoke(new Action(() =>
+                    form.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).Invalidate();
+                        form.Invalidate();
                     }));
                 }
                 return;
@@ -576,13 +575,13 @@ namespace LorsaRix.Update
                 {
                     ((UpdateUI)form).label1.Text = myProgress.progText;
                 }));
-                ((UpdateUI)form).Invoke(new Action(() =>
+                form.Invoke(new Action(() =>
                 {
-                    ((UpdateUI)form).Refresh();
+                    form.Refresh();
                 }));
-                ((UpdateUI)form).Invoke(new Action(() =>
+                form.Invoke(new Action(() =>
                 {
-                    ((UpdateUI)form).Invalidate();
+                    form.Invalidate();
                 }));
             }
             if (!myProgress.initialized)
@@ -599,13 +598,13 @@ namespace LorsaRix.Update
                     {
                         ((UpdateUI)form).label1.Text = "";
                     }));
-                    ((UpdateUI)form).Invoke(new Action(() =>
+                    form.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).Refresh();
+                        form.Refresh();
                     }));
-                    ((UpdateUI)form).Invoke(new Action(() =>
+                    form.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).Invalidate();
+                        form.Invalidate();
                     }));
                 }
                 return;
@@ -630,13 +629,13 @@ namespace LorsaRix.Update
                 {
                     ((UpdateUI)form).label1.Text = myProgress.progText;
                 }));
-                ((UpdateUI)form).Invoke(new Action(() =>
+                form.Invoke(new Action(() =>
                 {
-                    ((UpdateUI)form).Refresh();
+                    form.Refresh();
                 }));
-                ((UpdateUI)form).Invoke(new Action(() =>
+                form.Invoke(new Action(() =>
                 {
-                    ((UpdateUI)form).Invalidate();
+                    form.Invalidate();
                 }));
             }
             if (!myProgress.initialized)
@@ -724,13 +723,13 @@ namespace LorsaRix.Update
                                 {
                                     ((UpdateUI)form).label1.Text = "";
                                 }));
-                                ((UpdateUI)form).Invoke(new Action(() =>
+                                form.Invoke(new Action(() =>
                                 {
-                                    ((UpdateUI)form).Refresh();
+                                    form.Refresh();
                                 }));
-                                ((UpdateUI)form).Invoke(new Action(() =>
+                                form.Invoke(new Action(() =>
                                 {
-                                    ((UpdateUI)form).Invalidate();
+                                    form.Invalidate();
                                 }));
                             }
                             return;
@@ -748,13 +747,13 @@ namespace LorsaRix.Update
                                 {
                                     ((UpdateUI)form).label1.Text = "";
                                 }));
-                                ((UpdateUI)form).Invoke(new Action(() =>
+                                form.Invoke(new Action(() =>
                                 {
-                                    ((UpdateUI)form).Refresh();
+                                    form.Refresh();
                                 }));
-                                ((UpdateUI)form).Invoke(new Action(() =>
+                                form.Invoke(new Action(() =>
                                 {
-                                    ((UpdateUI)form).Invalidate();
+                                    form.Invalidate();
                                 }));
                             }
                             return;
@@ -774,13 +773,13 @@ namespace LorsaRix.Update
                                 {
                                     ((UpdateUI)form).label1.Text = myProgress.progText;
                                 }));
-                                ((UpdateUI)form).Invoke(new Action(() =>
+                                form.Invoke(new Action(() =>
                                 {
-                                    ((UpdateUI)form).Refresh();
+                                    form.Refresh();
                                 }));
-                                ((UpdateUI)form).Invoke(new Action(() =>
+                                form.Invoke(new Action(() =>
                                 {
-                                    ((UpdateUI)form).Invalidate();
+                                    form.Invalidate();
                                 }));
                             }
                             if (!myProgress.initialized)
@@ -897,13 +896,13 @@ namespace LorsaRix.Update
                     {
                         ((UpdateUI)form).label1.Text = "";
                     }));
-                    ((UpdateUI)form).Invoke(new Action(() =>
+                    form.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).Refresh();
+                        form.Refresh();
                     }));
-                    ((UpdateUI)form).Invoke(new Action(() =>
+                    form.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).Invalidate();
+                        form.Invalidate();
                     }));
                 }
                 string mm = ex.Message;
@@ -1061,13 +1060,13 @@ namespace LorsaRix.Update
                         {
                             ((UpdateUI)form).label1.Text = "";
                         }));
-                        ((UpdateUI)form).Invoke(new Action(() =>
+                        form.Invoke(new Action(() =>
                         {
-                            ((UpdateUI)form).Refresh();
+                            form.Refresh();
                         }));
-                        ((UpdateUI)form).Invoke(new Action(() =>
+                        form.Invoke(new Action(() =>
                         {
-                            ((UpdateUI)form).Invalidate();
+                            form.Invalidate();
                         }));
                     }
                 }
@@ -1081,13 +1080,13 @@ namespace LorsaRix.Update
                 {
                     ((UpdateUI)form).label1.Text = myProgress.progText;
                 }));
-                ((UpdateUI)form).Invoke(new Action(() =>
+                form.Invoke(new Action(() =>
                 {
-                    ((UpdateUI)form).Refresh();
+                    form.Refresh();
                 }));
-                ((UpdateUI)form).Invoke(new Action(() =>
+                form.Invoke(new Action(() =>
                 {
-                    ((UpdateUI)form).Invalidate();
+                    form.Invalidate();
                 }));
             }
             if (!myProgress.initialized)
@@ -1104,13 +1103,13 @@ namespace LorsaRix.Update
                     {
                         ((UpdateUI)form).label1.Text = "";
                     }));
-                    ((UpdateUI)form).Invoke(new Action(() =>
+                    form.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).Refresh();
+                        form.Refresh();
                     }));
-                    ((UpdateUI)form).Invoke(new Action(() =>
+                    form.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).Invalidate();
+                        form.Invalidate();
                     }));
                 }
                 return;
@@ -1135,13 +1134,13 @@ namespace LorsaRix.Update
                 {
                     ((UpdateUI)form).label1.Text = myProgress.progText;
                 }));
-                ((UpdateUI)form).Invoke(new Action(() =>
+                form.Invoke(new Action(() =>
                 {
-                    ((UpdateUI)form).Refresh();
+                    form.Refresh();
                 }));
-                ((UpdateUI)form).Invoke(new Action(() =>
+                form.Invoke(new Action(() =>
                 {
-                    ((UpdateUI)form).Invalidate();
+                    form.Invalidate();
                 }));
             }
             if (!myProgress.initialized)
@@ -1217,13 +1216,13 @@ namespace LorsaRix.Update
                         {
                             ((UpdateUI)form).label1.Text = "";
                         }));
-                        ((UpdateUI)form).Invoke(new Action(() =>
+                        form.Invoke(new Action(() =>
                         {
-                            ((UpdateUI)form).Refresh();
+                            form.Refresh();
                         }));
-                        ((UpdateUI)form).Invoke(new Action(() =>
+                        form.Invoke(new Action(() =>
                         {
-                            ((UpdateUI)form).Invalidate();
+                            form.Invalidate();
                         }));
                     }
                     return;
@@ -1241,13 +1240,13 @@ namespace LorsaRix.Update
                     {
                         ((UpdateUI)form).label1.Text = myProgress.progText;
                     }));
-                    ((UpdateUI)form).Invoke(new Action(() =>
+                    form.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).Refresh();
+                        form.Refresh();
                     }));
-                    ((UpdateUI)form).Invoke(new Action(() =>
+                    form.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).Invalidate();
+                        form.Invalidate();
                     }));
                 }
                 if (!myProgress.initialized)
@@ -1359,13 +1358,13 @@ namespace LorsaRix.Update
                     {
                         ((UpdateUI)form).label1.Text = "";
                     }));
-                    ((UpdateUI)form).Invoke(new Action(() =>
+                    form.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).Refresh();
+                        form.Refresh();
                     }));
-                    ((UpdateUI)form).Invoke(new Action(() =>
+                    form.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).Invalidate();
+                        form.Invalidate();
                     }));
                 }
                 string mm = ex.Message;
@@ -1391,13 +1390,13 @@ namespace LorsaRix.Update
                         {
                             ((UpdateUI)form).label1.Text = "";
                         }));
-                        ((UpdateUI)form)?.Invoke(new Action(() =>
+                        form?.Invoke(new Action(() =>
                         {
-                            ((UpdateUI)form)?.Refresh();
+                            form?.Refresh();
                         }));
-                        ((UpdateUI)form)?.Invoke(new Action(() =>
+                        form?.Invoke(new Action(() =>
                         {
-                            ((UpdateUI)form)?.Invalidate();
+                            form?.Invalidate();
                         }));
                     }
                     return;
@@ -1411,13 +1410,13 @@ namespace LorsaRix.Update
                         ((UpdateUI)form).label1.Text = myProgress.progText;
                     }));
                 }
-                ((UpdateUI)form)?.Invoke(new Action(() =>
+                form?.Invoke(new Action(() =>
                 {
-                    ((UpdateUI)form)?.Refresh();
+                    form?.Refresh();
                 }));
-                ((UpdateUI)form)?.Invoke(new Action(() =>
+                form?.Invoke(new Action(() =>
                 {
-                    ((UpdateUI)form)?.Invalidate();
+                    form?.Invalidate();
                 }));
                 if (!myProgress.initialized)
                 {
@@ -1438,13 +1437,13 @@ namespace LorsaRix.Update
                             ((UpdateUI)form).label1.Text = "";
                         }));
                     }
-                    ((UpdateUI)form)?.Invoke(new Action(() =>
+                    form?.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form)?.Refresh();
+                        form?.Refresh();
                     }));
-                    ((UpdateUI)form)?.Invoke(new Action(() =>
+                    form?.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form)?.Invalidate();
+                        form?.Invalidate();
                     }));
                     return;
                 }
@@ -1468,13 +1467,13 @@ namespace LorsaRix.Update
                         ((UpdateUI)form).label1.Text = myProgress.progText;
                     }));
                 }
-                ((UpdateUI)form)?.Invoke(new Action(() =>
+                form?.Invoke(new Action(() =>
                 {
-                    ((UpdateUI)form)?.Refresh();
+                    form?.Refresh();
                 }));
-                ((UpdateUI)form)?.Invoke(new Action(() =>
+                form?.Invoke(new Action(() =>
                 {
-                    ((UpdateUI)form)?.Invalidate();
+                    form?.Invalidate();
                 }));
                 if (!myProgress.initialized)
                 {
@@ -1535,13 +1534,13 @@ namespace LorsaRix.Update
                             ((UpdateUI)form).label1.Text = "";
                         }));
                     }
-                    ((UpdateUI)form)?.Invoke(new Action(() =>
+                    form?.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form)?.Refresh();
+                        form?.Refresh();
                     }));
-                    ((UpdateUI)form)?.Invoke(new Action(() =>
+                    form?.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form)?.Invalidate();
+                        form?.Invalidate();
                     }));
                     return;
                 }
@@ -1583,13 +1582,13 @@ namespace LorsaRix.Update
                                     ((UpdateUI)form).label1.Text = "";
                                 }));
                             }
-                            ((UpdateUI)form)?.Invoke(new Action(() =>
+                            form?.Invoke(new Action(() =>
                             {
-                                ((UpdateUI)form)?.Refresh();
+                                form?.Refresh();
                             }));
-                            ((UpdateUI)form)?.Invoke(new Action(() =>
+                            form?.Invoke(new Action(() =>
                             {
-                                ((UpdateUI)form)?.Invalidate();
+                                form?.Invalidate();
                             }));
                             return;
                         }
@@ -1607,13 +1606,13 @@ namespace LorsaRix.Update
                                     ((UpdateUI)form).label1.Text = "";
                                 }));
                             }
-                            ((UpdateUI)form)?.Invoke(new Action(() =>
+                            form?.Invoke(new Action(() =>
                             {
-                                ((UpdateUI)form).Refresh();
+                                form.Refresh();
                             }));
-                            ((UpdateUI)form)?.Invoke(new Action(() =>
+                            form?.Invoke(new Action(() =>
                             {
-                                ((UpdateUI)form).Invalidate();
+                                form.Invalidate();
                             }));
                             return;
                         }
@@ -1647,13 +1646,13 @@ namespace LorsaRix.Update
                                         ((UpdateUI)form).label1.Text = "";
                                     }));
                                 }
-                                ((UpdateUI)form)?.Invoke(new Action(() =>
+                                form?.Invoke(new Action(() =>
                                 {
-                                    ((UpdateUI)form)?.Refresh();
+                                    form?.Refresh();
                                 }));
-                                ((UpdateUI)form)?.Invoke(new Action(() =>
+                                form?.Invoke(new Action(() =>
                                 {
-                                    ((UpdateUI)form)?.Invalidate();
+                                    form?.Invalidate();
                                 }));
                                 return;
                             }
@@ -1674,13 +1673,13 @@ namespace LorsaRix.Update
                                     ((UpdateUI)form).label1.Text = myProgress.progText;
                                 }));
                             }
-                            ((UpdateUI)form)?.Invoke(new Action(() =>
+                            form?.Invoke(new Action(() =>
                             {
-                                ((UpdateUI)form)?.Refresh();
+                                form?.Refresh();
                             }));
-                            ((UpdateUI)form)?.Invoke(new Action(() =>
+                            form?.Invoke(new Action(() =>
                             {
-                                ((UpdateUI)form)?.Invalidate();
+                                form?.Invalidate();
                             }));
                             if (!myProgress.initialized)
                             {
@@ -1830,13 +1829,13 @@ namespace LorsaRix.Update
                         ((UpdateUI)form).label1.Text = "";
                     }));
                 }
-                ((UpdateUI)form)?.Invoke(new Action(() =>
+                form?.Invoke(new Action(() =>
                 {
-                    ((UpdateUI)form)?.Refresh();
+                    form?.Refresh();
                 }));
-                ((UpdateUI)form)?.Invoke(new Action(() =>
+                form?.Invoke(new Action(() =>
                 {
-                    ((UpdateUI)form)?.Invalidate();
+                    form?.Invalidate();
                 }));
                 string mm = ex.Message;
             }
@@ -1863,13 +1862,13 @@ namespace LorsaRix.Update
                     {
                         ((UpdateUI)form).label1.Text = "";
                     }));
-                    ((UpdateUI)form).Invoke(new Action(() =>
+                    form.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).Refresh();
+                        form.Refresh();
                     }));
-                    ((UpdateUI)form).Invoke(new Action(() =>
+                    form.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).Invalidate();
+                        form.Invalidate();
                     }));
                 }
             }
@@ -1881,13 +1880,13 @@ namespace LorsaRix.Update
                     {
                         ((UpdateUI)form).label1.Text = "Checking Internet Connection";
                     }));
-                    ((UpdateUI)form).Invoke(new Action(() =>
+                    form.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).Refresh();
+                        form.Refresh();
                     }));
-                    ((UpdateUI)form).Invoke(new Action(() =>
+                    form.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).Invalidate();
+                        form.Invalidate();
                     }));
                 }
                 if (!InternetAvailable())
@@ -1899,13 +1898,13 @@ namespace LorsaRix.Update
                         {
                             ((UpdateUI)form).label1.Text = "";
                         }));
-                        ((UpdateUI)form).Invoke(new Action(() =>
+                        form.Invoke(new Action(() =>
                         {
-                            ((UpdateUI)form).Refresh();
+                            form.Refresh();
                         }));
-                        ((UpdateUI)form).Invoke(new Action(() =>
+                        form.Invoke(new Action(() =>
                         {
-                            ((UpdateUI)form).Invalidate();
+                            form.Invalidate();
                         }));
                     }
                     return;
@@ -1916,13 +1915,13 @@ namespace LorsaRix.Update
                     {
                         ((UpdateUI)form).label1.Text = "Checking Updates";
                     }));
-                    ((UpdateUI)form).Invoke(new Action(() =>
+                    form.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).Refresh();
+                        form.Refresh();
                     }));
-                    ((UpdateUI)form).Invoke(new Action(() =>
+                    form.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).Invalidate();
+                        form.Invalidate();
                     }));
                 }
                 if (File.Exists(Path.Combine(updateFolder, "version.txt")))
@@ -1938,13 +1937,13 @@ namespace LorsaRix.Update
                         {
                             ((UpdateUI)form).label1.Text = "";
                         }));
-                        ((UpdateUI)form).Invoke(new Action(() =>
+                        form.Invoke(new Action(() =>
                         {
-                            ((UpdateUI)form).Refresh();
+                            form.Refresh();
                         }));
-                        ((UpdateUI)form).Invoke(new Action(() =>
+                        form.Invoke(new Action(() =>
                         {
-                            ((UpdateUI)form).Invalidate();
+                            form.Invalidate();
                         }));
                     }
                     return;
@@ -1978,13 +1977,13 @@ namespace LorsaRix.Update
                                     {
                                         ((UpdateUI)form).label1.Text = "";
                                     }));
-                                    ((UpdateUI)form).Invoke(new Action(() =>
+                                    form.Invoke(new Action(() =>
                                     {
-                                        ((UpdateUI)form).Refresh();
+                                        form.Refresh();
                                     }));
-                                    ((UpdateUI)form).Invoke(new Action(() =>
+                                    form.Invoke(new Action(() =>
                                     {
-                                        ((UpdateUI)form).Invalidate();
+                                        form.Invalidate();
                                     }));
                                 }
                                 break;
@@ -2002,13 +2001,13 @@ namespace LorsaRix.Update
                                     {
                                         ((UpdateUI)form).label1.Text = "";
                                     }));
-                                    ((UpdateUI)form).Invoke(new Action(() =>
+                                    form.Invoke(new Action(() =>
                                     {
-                                        ((UpdateUI)form).Refresh();
+                                        form.Refresh();
                                     }));
-                                    ((UpdateUI)form).Invoke(new Action(() =>
+                                    form.Invoke(new Action(() =>
                                     {
-                                        ((UpdateUI)form).Invalidate();
+                                        form.Invalidate();
                                     }));
                                 }
                                 break;
@@ -2021,13 +2020,13 @@ namespace LorsaRix.Update
                                     {
                                         ((UpdateUI)form).label1.Text = "Downloading Updates";
                                     }));
-                                    ((UpdateUI)form).Invoke(new Action(() =>
+                                    form.Invoke(new Action(() =>
                                     {
-                                        ((UpdateUI)form).Refresh();
+                                        form.Refresh();
                                     }));
-                                    ((UpdateUI)form).Invoke(new Action(() =>
+                                    form.Invoke(new Action(() =>
                                     {
-                                        ((UpdateUI)form).Invalidate();
+                                        form.Invalidate();
                                     }));
                                 }
                                 if (File.Exists(Path.Combine(updateFolder, AppSet.updateZipFileName)))
@@ -2073,13 +2072,13 @@ namespace LorsaRix.Update
                         {
                             ((UpdateUI)form).label1.Text = "";
                         }));
-                        ((UpdateUI)form).Invoke(new Action(() =>
+                        form.Invoke(new Action(() =>
                         {
-                            ((UpdateUI)form).Refresh();
+                            form.Refresh();
                         }));
-                        ((UpdateUI)form).Invoke(new Action(() =>
+                        form.Invoke(new Action(() =>
                         {
-                            ((UpdateUI)form).Invalidate();
+                            form.Invalidate();
                         }));
                     }
                     string mm = ex.Message;
