@@ -219,8 +219,8 @@ namespace LorsaRix.Update
                 request = WebRequest.Create(DownloadLink) as HttpWebRequest;
                 if (request != null)
                 {
-                    request.Timeout = TimeSpan.FromMilliseconds(System.Threading.Timeout.Infinite).Milliseconds;
-                    request.ReadWriteTimeout = TimeSpan.FromMilliseconds(System.Threading.Timeout.Infinite).Milliseconds;
+                    request.Timeout = System.Threading.Timeout.Infinite;
+                    request.ReadWriteTimeout = System.Threading.Timeout.Infinite;
                     request.AllowWriteStreamBuffering = true;
 
                     totalSize = 0;
@@ -272,9 +272,8 @@ namespace LorsaRix.Update
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string dyu = ex.Message;
                 throw;
             }
             finally
@@ -408,9 +407,8 @@ namespace LorsaRix.Update
                 }
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string dyu = ex.Message;
                 return false;
             }
         }
@@ -433,9 +431,8 @@ namespace LorsaRix.Update
                     ((UpdateUI)form).label1.Text = myProgress.progText;
                 }));
             }
-            catch (Exception exs)
+            catch (Exception)
             {
-                string x = exs.Message;
             }
         }
 
@@ -483,9 +480,8 @@ namespace LorsaRix.Update
                 client.Logout();
                 return true;
             }
-            catch (Exception dl)
+            catch (Exception)
             {
-                string dyu = dl.Message;
                 return false;
             }
         }
@@ -505,9 +501,8 @@ namespace LorsaRix.Update
 
                 return true;
             }
-            catch (Exception dl)
+            catch (Exception)
             {
-                string dyu = dl.Message;
                 return false;
             }
         }
@@ -530,9 +525,8 @@ namespace LorsaRix.Update
                 client.Logout();
                 return node;
             }
-            catch (Exception dl)
+            catch (Exception)
             {
-                string dyu = dl.Message;
                 return null;
             }
         }
@@ -707,8 +701,7 @@ namespace LorsaRix.Update
                     myProgress = new zProgress();
                     return;
                 }
-                int mm = (updateCompare);
-                switch (mm)
+                switch (updateCompare)
                 {
                     case 0:
                         {
@@ -887,7 +880,7 @@ namespace LorsaRix.Update
                         }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 if (form != null && ((UpdateUI)form).label1.InvokeRequired)
                 {
@@ -905,7 +898,6 @@ namespace LorsaRix.Update
                         form.Invalidate();
                     }));
                 }
-                string mm = ex.Message;
             }
             myProgress = new zProgress();
         }
@@ -1036,9 +1028,8 @@ namespace LorsaRix.Update
                 client.Logout();
                 return nodes;
             }
-            catch (Exception dl)
+            catch (Exception)
             {
-                string dyu = dl.Message;
                 return null;
             }
         }
@@ -1349,7 +1340,7 @@ namespace LorsaRix.Update
                     }));
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 if (form != null && ((UpdateUI)form).label1.InvokeRequired)
                 {
@@ -1367,7 +1358,6 @@ namespace LorsaRix.Update
                         form.Invalidate();
                     }));
                 }
-                string mm = ex.Message;
             }
             myProgress = new zProgress();
         }
@@ -1565,8 +1555,7 @@ namespace LorsaRix.Update
                     myProgress = new zProgress();
                     return;
                 }
-                int mm = (updateCompare);
-                switch (mm)
+                switch (updateCompare)
                 {
                     case 0:
                         {
@@ -1815,7 +1804,7 @@ namespace LorsaRix.Update
                         }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 if (form != null)
                 {
@@ -1837,7 +1826,6 @@ namespace LorsaRix.Update
                 {
                     form?.Invalidate();
                 }));
-                string mm = ex.Message;
             }
             myProgress = new zProgress();
         }
@@ -1961,8 +1949,7 @@ namespace LorsaRix.Update
                     {
                         updateCompare = 0;
                     }
-                    int mm = (updateCompare);
-                    switch (mm)
+                    switch (updateCompare)
                     {
                         case 0:
                             {
@@ -2063,7 +2050,7 @@ namespace LorsaRix.Update
                             }
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     if (form != null && ((UpdateUI)form).label1.InvokeRequired)
                     {
@@ -2081,7 +2068,6 @@ namespace LorsaRix.Update
                             form.Invalidate();
                         }));
                     }
-                    string mm = ex.Message;
                 }
             }
         }
@@ -2103,9 +2089,8 @@ namespace LorsaRix.Update
                     return JsonConvert.DeserializeObject<bool>(respond.Result.ToString());
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string dvv = ex.Message;
                 return true;
             }
         }
@@ -2127,9 +2112,8 @@ namespace LorsaRix.Update
                     return JsonConvert.DeserializeObject<List<UpdateFile>>(JsonConvert.DeserializeObject<string>(respond.Result.ToString()));
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string dvv = ex.Message;
                 return new List<UpdateFile>();
             }
         }
@@ -2179,8 +2163,7 @@ namespace LorsaRix.Update
                 using (var client = new HttpClient())
                 {
                     byte[] val = Encoding.ASCII.GetBytes("UPDATE_SECRET_KEY_PLACEHOLDER_02");
-                    string myvar = JsonConvert.SerializeObject(usercount);
-                    byte[] key = Encoding.ASCII.GetBytes(myvar);
+                    byte[] key = Encoding.ASCII.GetBytes(JsonConvert.SerializeObject(usercount));
                     byte[] enc = LKey.Encrypt(val, key);
                     var content = new StringContent("{" + "'Pr':" + "'" + Convert.ToBase64String(enc) + "'" + "}", Encoding.UTF8, "application/json");
                     var request = client.PostAsync(webAddress + "api/update/Log", content);
@@ -2191,9 +2174,8 @@ namespace LorsaRix.Update
                     return respond.Result.ToString();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string dvv = ex.Message;
                 return "false";
             }
         }
@@ -2205,8 +2187,7 @@ namespace LorsaRix.Update
                 using (var client = new HttpClient())
                 {
                     byte[] val = Encoding.ASCII.GetBytes("UPDATE_SECRET_KEY_PLACEHOLDER_02");
-                    string myvar = JsonConvert.SerializeObject(updateUser);
-                    byte[] key = Encoding.ASCII.GetBytes(myvar);
+                    byte[] key = Encoding.ASCII.GetBytes(JsonConvert.SerializeObject(updateUser));
                     byte[] enc = LKey.Encrypt(val, key);
                     var content = new StringContent("{" + "'Pr':" + "'" + Convert.ToBase64String(enc) + "'" + "}", Encoding.UTF8, "application/json");
                     var request = client.PostAsync(webAddress + "api/update/logupdate", content);
@@ -2217,9 +2198,8 @@ namespace LorsaRix.Update
                     return respond.Result.ToString();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string dvv = ex.Message;
                 return "false";
             }
         }
