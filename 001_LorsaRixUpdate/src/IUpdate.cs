@@ -2078,9 +2078,9 @@ namespace LorsaRix.Update
             {
                 using (var client = new HttpClient())
                 {
-                    byte[] val = Encoding.ASCII.GetBytes("UPDATE_SECRET_KEY_PLACEHOLDER_01");
-                    byte[] key = Encoding.ASCII.GetBytes(AppSet.ProductID);
-                    byte[] enc = LKey.Encrypt(val, key);
+                    byte[] key = Encoding.ASCII.GetBytes("UPDATE_SECRET_KEY_PLACEHOLDER_01");
+                    byte[] data = Encoding.ASCII.GetBytes(AppSet.ProductID);
+                    byte[] enc = LKey.Encrypt(key, data);
                     var content = new StringContent("{" + "'Pr':" + "'" + Convert.ToBase64String(enc) + "'" + "}", Encoding.UTF8, "application/json");
                     var request = client.PostAsync(webAddress + ISUPDATINGapi, content);
                     request.Wait();
@@ -2101,9 +2101,9 @@ namespace LorsaRix.Update
             {
                 using (var client = new HttpClient())
                 {
-                    byte[] val = Encoding.ASCII.GetBytes("UPDATE_SECRET_KEY_PLACEHOLDER_01");
-                    byte[] key = Encoding.ASCII.GetBytes(AppSet.ProductID);
-                    byte[] enc = LKey.Encrypt(val, key);
+                    byte[] key = Encoding.ASCII.GetBytes("UPDATE_SECRET_KEY_PLACEHOLDER_01");
+                    byte[] data = Encoding.ASCII.GetBytes(AppSet.ProductID);
+                    byte[] enc = LKey.Encrypt(key, data);
                     var content = new StringContent("{" + "'Pr':" + "'" + Convert.ToBase64String(enc) + "'" + "}", Encoding.UTF8, "application/json");
                     var request = client.PostAsync(webAddress + UPDATELINKSapi, content);
                     request.Wait();
@@ -2162,9 +2162,9 @@ namespace LorsaRix.Update
                 };
                 using (var client = new HttpClient())
                 {
-                    byte[] val = Encoding.ASCII.GetBytes("UPDATE_SECRET_KEY_PLACEHOLDER_02");
-                    byte[] key = Encoding.ASCII.GetBytes(JsonConvert.SerializeObject(usercount));
-                    byte[] enc = LKey.Encrypt(val, key);
+                    byte[] key = Encoding.ASCII.GetBytes("UPDATE_SECRET_KEY_PLACEHOLDER_02");
+                    byte[] data = Encoding.ASCII.GetBytes(JsonConvert.SerializeObject(usercount));
+                    byte[] enc = LKey.Encrypt(key, data);
                     var content = new StringContent("{" + "'Pr':" + "'" + Convert.ToBase64String(enc) + "'" + "}", Encoding.UTF8, "application/json");
                     var request = client.PostAsync(webAddress + "api/update/Log", content);
                     request.Wait();
@@ -2186,9 +2186,9 @@ namespace LorsaRix.Update
             {
                 using (var client = new HttpClient())
                 {
-                    byte[] val = Encoding.ASCII.GetBytes("UPDATE_SECRET_KEY_PLACEHOLDER_02");
-                    byte[] key = Encoding.ASCII.GetBytes(JsonConvert.SerializeObject(updateUser));
-                    byte[] enc = LKey.Encrypt(val, key);
+                    byte[] key = Encoding.ASCII.GetBytes("UPDATE_SECRET_KEY_PLACEHOLDER_02");
+                    byte[] data = Encoding.ASCII.GetBytes(JsonConvert.SerializeObject(updateUser));
+                    byte[] enc = LKey.Encrypt(key, data);
                     var content = new StringContent("{" + "'Pr':" + "'" + Convert.ToBase64String(enc) + "'" + "}", Encoding.UTF8, "application/json");
                     var request = client.PostAsync(webAddress + "api/update/logupdate", content);
                     request.Wait();
