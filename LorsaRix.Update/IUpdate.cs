@@ -668,7 +668,7 @@ namespace LorsaRix.Update
                     }));
                     ((UpdateUI)form).loading1.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).LifeUpdatebtn.Enabled = true;
+                        ((UpdateUI)form).LiveUpdateBtn.Enabled = true;
                     }));
                     ((UpdateUI)form).loading1.Invoke(new Action(() =>
                     {
@@ -864,7 +864,7 @@ namespace LorsaRix.Update
                                 }));
                                 ((UpdateUI)form).loading1.Invoke(new Action(() =>
                                 {
-                                    ((UpdateUI)form).LifeUpdatebtn.Enabled = true;
+                                    ((UpdateUI)form).LiveUpdateBtn.Enabled = true;
                                 }));
                                 ((UpdateUI)form).loading1.Invoke(new Action(() =>
                                 {
@@ -1167,7 +1167,7 @@ namespace LorsaRix.Update
                     }));
                     ((UpdateUI)form).loading1.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).LifeUpdatebtn.Enabled = true;
+                        ((UpdateUI)form).LiveUpdateBtn.Enabled = true;
                     }));
                     ((UpdateUI)form).loading1.Invoke(new Action(() =>
                     {
@@ -1328,7 +1328,7 @@ namespace LorsaRix.Update
                     }));
                     ((UpdateUI)form).loading1.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).LifeUpdatebtn.Enabled = true;
+                        ((UpdateUI)form).LiveUpdateBtn.Enabled = true;
                     }));
                     ((UpdateUI)form).loading1.Invoke(new Action(() =>
                     {
@@ -1495,7 +1495,7 @@ namespace LorsaRix.Update
                     }));
                     ((UpdateUI)form)?.loading1.Invoke(new Action(() =>
                     {
-                        ((UpdateUI)form).LifeUpdatebtn.Enabled = true;
+                        ((UpdateUI)form).LiveUpdateBtn.Enabled = true;
                     }));
                     ((UpdateUI)form)?.loading1.Invoke(new Action(() =>
                     {
@@ -1734,7 +1734,7 @@ namespace LorsaRix.Update
                                 }));
                                 ((UpdateUI)form)?.loading1.Invoke(new Action(() =>
                                 {
-                                    ((UpdateUI)form).LifeUpdatebtn.Enabled = true;
+                                    ((UpdateUI)form).LiveUpdateBtn.Enabled = true;
                                 }));
                                 ((UpdateUI)form)?.loading1.Invoke(new Action(() =>
                                 {
@@ -1789,7 +1789,7 @@ namespace LorsaRix.Update
                             }));
                             ((UpdateUI)form)?.loading1.Invoke(new Action(() =>
                             {
-                                ((UpdateUI)form).LifeUpdatebtn.Enabled = true;
+                                ((UpdateUI)form).LiveUpdateBtn.Enabled = true;
                             }));
                             ((UpdateUI)form)?.loading1.Invoke(new Action(() =>
                             {

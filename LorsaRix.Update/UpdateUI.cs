@@ -17,16 +17,16 @@ namespace LorsaRix.Update
             if (IUpdate.myProgress.initialized)
             {
                 label1.Text = IUpdate.myProgress.progText;
-                LifeUpdatebtn.Enabled = false;
+                LiveUpdateBtn.Enabled = false;
                 StopBtn.Visible = true;
                 loading1.Visible = IUpdate.myProgress.downloading;
                 loading1.TickStart = IUpdate.myProgress.downloading;
             }
         }
 
-        private void LifeUpdatebtn_Click(object sender, EventArgs e)
+        private void LiveUpdateBtn_Click(object sender, EventArgs e)
         {
-            LifeUpdatebtn.Enabled = false;
+            LiveUpdateBtn.Enabled = false;
             StopBtn.Visible = true;
             updateWorker.RunWorkerAsync();
         }
@@ -51,7 +51,7 @@ namespace LorsaRix.Update
         private void RestoreScreen()
         {
             // A check that Live Update started runs on after Stop until its next test; its worker restores the screen when it ends.
-            LifeUpdatebtn.Enabled = !updateWorker.IsBusy;
+            LiveUpdateBtn.Enabled = !updateWorker.IsBusy;
             StopBtn.Visible = false;
             loading1.TickStart = false;
             loading1.Visible = false;

@@ -115,14 +115,14 @@ namespace LorsaRix.Tests
                 using (var ui = new UpdateUI())
                 {
                     ui.Show();
-                    ui.LifeUpdatebtn.PerformClick();
+                    ui.LiveUpdateBtn.PerformClick();
                     Assert.True(Helpers.PumpUntil(() => reached.IsSet));
                     held = IUpdate.myProgress;
 
                     ui.StopBtn.PerformClick();
 
-                    Assert.False(ui.LifeUpdatebtn.Enabled);
-                    ui.LifeUpdatebtn.PerformClick();
+                    Assert.False(ui.LiveUpdateBtn.Enabled);
+                    ui.LiveUpdateBtn.PerformClick();
                     Assert.False(ui.StopBtn.Visible);
                 }
                 release.Set();

@@ -35,13 +35,13 @@ namespace LorsaRix.Tests
 
                 Assert.Equal("Downloading Updates 40%", ui.label1.Text);
                 Assert.True(ui.StopBtn.Visible);
-                Assert.False(ui.LifeUpdatebtn.Enabled);
+                Assert.False(ui.LiveUpdateBtn.Enabled);
                 Assert.True(ui.loading1.Visible && ui.loading1.TickStart);
 
                 ui.StopBtn.PerformClick();
 
                 Assert.False(IUpdate.myProgress.initialized);
-                Assert.True(ui.LifeUpdatebtn.Enabled);
+                Assert.True(ui.LiveUpdateBtn.Enabled);
                 Assert.False(ui.StopBtn.Visible);
                 Assert.False(ui.loading1.Visible || ui.loading1.TickStart);
             }
