@@ -291,7 +291,7 @@ namespace LorsaRix.Update
             {
                 using (var client = new WebClient())
                 {
-                    using (var steam = client.OpenRead("http://www.google.com/"))
+                    using (var stream = client.OpenRead("http://www.google.com/"))
                     {
                         return true;
                     }
